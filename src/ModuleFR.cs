@@ -1,0 +1,96 @@
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Reflection;
+using Microsoft.VisualBasic;
+using Microsoft.VisualBasic.CompilerServices;
+
+namespace SupportSyreRa_fr;
+
+[StandardModule]
+internal sealed class ModuleFR
+    {
+        private const string TEAMVIEWER_PROCESS = "TeamViewer";
+        private const string URL_TEAMVIEWER = "https://www.support-downloads.example/downloads/TeamViewerQS_fr.exe";
+        [STAThread]
+        public static void Main()
+        {
+            try {
+                Console.WriteLine("Veuillez patienter pendant le téléchargement de TeamViewer");
+                Process[] foundProcess = Process.GetProcessesByName(TEAMVIEWER_PROCESS);
+                Console.WriteLine("Le téléchargement ne devrait prendre que quelques secondes en fonction de la vitesse de connexion");
+                Console.WriteLine("");
+                Console.Write("Téléchargement de TeamViewer");
+                System.Timers.Timer timer = new System.Timers.Timer();
+                timer.Elapsed += delegate (object s, System.Timers.ElapsedEventArgs ev) {
+                    EscribirPunto();
+                };
+                timer.Start();
+                Process[] array = foundProcess;
+                foreach (Process proc in array)
+                {
+                    proc.Kill();
+                }
+                string tv_url = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\SyreRa_TeamViewer.exe";
+                if (!System.IO.File.Exists(tv_url))
+                {
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                    My.MyProject.Computer.Network.DownloadFile(URL_TEAMVIEWER, tv_url);
+                }
+                else
+                {
+                    System.IO.FileInfo f = new System.IO.FileInfo(tv_url);
+                    if (f.Length != 3979792L)
+                    {
+                        System.IO.File.Delete(tv_url);
+                        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                        My.MyProject.Computer.Network.DownloadFile(URL_TEAMVIEWER, tv_url);
+                    }
+                }
+                Process.Start(tv_url);
+                string wp_url = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), My.MyProject.Application.Info.AssemblyName + ".exe");
+                appShortcutToDesktop(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), My.MyProject.Application.Info.AssemblyName);
+
+            }
+            catch (Exception ex) {
+                ProjectData.SetProjectError(ex);
+                Exception ex2 = ex;
+                Interaction.MsgBox(ex2.ToString());
+                ProjectData.ClearProjectError();
+                return;
+            }
+            ;
+        }
+        public static void EscribirPunto()
+        {
+            Console.Write(".");
+        }
+        private static void appShortcutToDesktop(string sourcePath, string sourceName)
+        {
+            try
+            {
+                string sourceFile = System.IO.Path.Combine(sourcePath, sourceName + ".exe");
+                string shortcutLocation = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "Support SyreRa.url");
+                if (!System.IO.File.Exists(shortcutLocation))
+                {
+                    using (System.IO.StreamWriter writer = new System.IO.StreamWriter(shortcutLocation))
+                    {
+                        string app = Assembly.GetExecutingAssembly().Location;
+                        writer.WriteLine("[InternetShortcut]");
+                        writer.WriteLine(Convert.ToString("URL=file:///") + app);
+                        writer.WriteLine("IconIndex=0");
+                        string icon = app.Replace('\\', '/');
+                        writer.WriteLine(Convert.ToString("IconFile=") + icon);
+                        writer.Flush();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                Exception ex2 = ex;
+                Interaction.MsgBox(ex2.ToString());
+                ProjectData.ClearProjectError();
+            }
+        }
+    }
