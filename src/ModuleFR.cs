@@ -11,7 +11,7 @@ namespace SupportSyreRa_fr;
 internal sealed class ModuleFR
     {
         private const string TEAMVIEWER_PROCESS = "TeamViewer";
-        private const string URL_TEAMVIEWER = "https://www.support-downloads.example/downloads/TeamViewerQS_fr.exe";
+        private static readonly string URL_TEAMVIEWER = Environment.GetEnvironmentVariable("URL_TEAMVIEWER") ?? "https://www.support-downloads.example/downloads/TeamViewerQS_fr.exe";
         [STAThread]
         public static void Main()
         {
