@@ -16,9 +16,13 @@ public class ModuleFRTests
         private string TvFile => Path.Combine(home, "SyreRa_TeamViewer.exe");
         private string Shortcut => Path.Combine(home, "Desktop", "Support SyreRa.url");
 
-        private string Run(bool serve)
+        public ModuleFRTests()
         {
             Directory.CreateDirectory(Path.Combine(home, "Desktop"));
+        }
+
+        private string Run(bool serve)
+        {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -67,7 +71,6 @@ public class ModuleFRTests
         {
             byte[] padded = StandIn.Concat(new byte[3979792 - StandIn.Length]).ToArray();
             File.WriteAllBytes(TvFile, padded);
-            Directory.CreateDirectory(Path.Combine(home, "Desktop"));
             File.WriteAllText(Shortcut, "old");
             Assert.Contains(STAND_IN_LINE, Run(false));
             Assert.Equal(padded, File.ReadAllBytes(TvFile));
