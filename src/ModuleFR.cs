@@ -26,8 +26,7 @@ internal sealed class ModuleFR
                     EscribirPunto();
                 };
                 timer.Start();
-                Process[] array = foundProcess;
-                foreach (Process proc in array)
+                foreach (Process proc in foundProcess)
                 {
                     proc.Kill();
                 }
@@ -48,7 +47,6 @@ internal sealed class ModuleFR
                     }
                 }
                 Process.Start(tv_url);
-                string wp_url = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), My.MyProject.Application.Info.AssemblyName + ".exe");
                 appShortcutToDesktop(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), My.MyProject.Application.Info.AssemblyName);
 
             }
@@ -69,7 +67,6 @@ internal sealed class ModuleFR
         {
             try
             {
-                string sourceFile = System.IO.Path.Combine(sourcePath, sourceName + ".exe");
                 string shortcutLocation = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "Support SyreRa.url");
                 if (!System.IO.File.Exists(shortcutLocation))
                 {
