@@ -57,7 +57,6 @@ internal sealed class ModuleFR
                 ProjectData.ClearProjectError();
                 return;
             }
-            ;
         }
         public static void EscribirPunto()
         {
@@ -74,10 +73,10 @@ internal sealed class ModuleFR
                     {
                         string app = Assembly.GetExecutingAssembly().Location;
                         writer.WriteLine("[InternetShortcut]");
-                        writer.WriteLine(Convert.ToString("URL=file:///") + app);
+                        writer.WriteLine("URL=file:///" + app);
                         writer.WriteLine("IconIndex=0");
                         string icon = app.Replace('\\', '/');
-                        writer.WriteLine(Convert.ToString("IconFile=") + icon);
+                        writer.WriteLine("IconFile=" + icon);
                         writer.Flush();
                     }
                 }
